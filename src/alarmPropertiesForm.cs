@@ -275,6 +275,23 @@ namespace RalsaLio
             }
 
         }
+        private void onClose(object sender, CancelEventArgs e)
+        {
+            // Volume, sound and folder are already in NCProp; the rest is copied back here.
+            NCProp.alarmOn = turnedOn.Checked;
+            NCProp.alarmTime = new DateTime(1, 1, 1, (int)numericUpDown1.Value, (int)numericUpDown2.Value, 0);
+            NCProp.fullscreen = fullscreenBox.Checked;
+            NCProp.showDate = showDateBox.Checked;
+            NCProp.showAlarm = showAlarmBox.Checked;
+            if (once.Checked)
+            {
+                NCProp.alarmMode = 0;
+            }
+            else
+            {
+                NCProp.alarmMode = 1;
+            }
+        }
         private void fillSoundCombo()
         {
             soundCombo.Items.Clear();
