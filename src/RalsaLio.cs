@@ -233,6 +233,40 @@ namespace RalsaLio
 			this.toolBar = null;
 		}
 
+		public RalsaLio()
+		{
+			InitializeComponent();
+
+			this.ClientSize		= new Size(240, 275);
+			this.FormBorderStyle= FormBorderStyle.FixedSingle;
+
+			// The settings file and the built-in sound are kept in the program folder.
+			curDirPath	= Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetModules()[0].FullyQualifiedName);
+			datFile		= curDirPath + "\\RalsaLio.xml";
+
+			yBrush		= new SolidBrush(Color.Yellow);
+			DrawFont	= new Font("Microsoft Sans Serif", 10F, FontStyle.Bold);
+
+			// Date and weekday sit between the toolbar and the hour digits, the alarm icon and its
+			// texts on one line under the seconds.
+			VRect		= new RectangleF(5, 38, 120, 22);
+			VRect2		= new RectangleF(130, 38, 105, 22);
+			dstRectIcon	= new Rectangle(6, 252, 16, 16);
+			VRect3		= new RectangleF(26, 250, 80, 22);
+			VRect4		= new RectangleF(106, 250, 50, 22);
+			VRect5		= new RectangleF(156, 250, 84, 22);
+			invRect		= new Rectangle(0, 248, 240, 26);
+
+			bmp				= new Bitmap(this.ClientSize.Width, this.ClientSize.Height);
+			bmpDigit		= new Bitmap(60, 100);
+			bmpDigitSmall	= new Bitmap(45, 75);
+			rect60x100		= new Rectangle(0, 0, 60, 100);
+			rect45x75		= new Rectangle(0, 0, 45, 75);
+
+			ia		= new ImageAttributes();
+			format	= new byte[18];
+		}
+
 		private void InitializeComponent()
 		{
 			System.Resources.ResourceManager resources = new System.Resources.ResourceManager(typeof(RalsaLio));
@@ -1450,6 +1484,49 @@ namespace RalsaLio
 		}
 
 		/// <summary>
+		/// Reads the child elements that SaveProperties writes into a new NCProp.
+		/// </summary>
+		private void LoadProperties()
+		{
+			propertyDoc = new XmlDocument();
+			propertyDoc.Load(datFile);
+			NCProp = new NCProperties();
+
+			foreach (XmlNode node in propertyDoc.DocumentElement.ChildNodes)
+			{
+				if (node.Name == "alarmmode")
+					NCProp.alarmMode = Convert.ToByte(node.InnerText);
+
+				if (node.Name == "alarmvolume")
+					NCProp.alarmVolume = Convert.ToByte(node.InnerText);
+
+				if (node.Name == "wavfile")
+					NCProp.wavFile = node.InnerText;
+
+				if (node.Name == "path2wav")
+					NCProp.path2wav = node.InnerText;
+
+				if (node.Name == "showdate")
+					NCProp.showDate = node.InnerText == "true";
+
+				if (node.Name == "showalarm")
+					NCProp.showAlarm = node.InnerText == "true";
+
+				if (node.Name == "fullscreen")
+					NCProp.fullscreen = node.InnerText == "true";
+
+				if (node.Name == "alarm")
+					NCProp.alarmOn = node.InnerText == "on";
+
+				if (node.Name == "time")
+				{
+					string[] hm = node.InnerText.Split(':');
+					NCProp.alarmTime = new DateTime(1, 1, 1, Convert.ToInt32(hm[0]), Convert.ToInt32(hm[1]), 0);
+				}
+			}
+		}
+
+		/// <summary>
 		/// Only child nodes that already exist under the root are updated. A setting whose element
 		/// is missing from the file is not saved.
 		/// </summary>
@@ -1674,7 +1751,7 @@ namespace RalsaLio
 				// Each hex digit of 0x11111111 carries one copy of the volume, so alarmVolume
 				// 0..15 fills both 16-bit channel halves evenly. For example, 8 gives 0x88888888
 				// and 15 gives 0xFFFFFFFF. A volume above 15 overflows the uint and wraps.
-				newVolume = 0x11111111 * NCProp.alarmVolume;
+				newVolume = 0x11111111u * NCProp.alarmVolume;
 				waveOutSetVolume(hWaveOut, newVolume);
 			}
 		}
