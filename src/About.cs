@@ -56,8 +56,11 @@ namespace RalsaLio
 			 this.FormBorderStyle = FormBorderStyle.FixedDialog;
 
 			 // The link is a plain Label, so clicks are taken on the form and tested against the
-			 // label's bounds in LinkClick.
+			 // label's bounds in LinkClick. Where the Label takes its own clicks, they are passed on
+			 // in the form's coordinates.
 			 this.MouseDown += new MouseEventHandler(LinkClick);
+			 this.linkLabel.MouseDown += delegate(object o, MouseEventArgs m) {
+				LinkClick(o, new MouseEventArgs(m.Button, m.Clicks, m.X + linkLabel.Left, m.Y + linkLabel.Top, m.Delta)); };
 
 			 this.license = new TextBox();
 			 this.license.Multiline = true;
@@ -144,6 +147,7 @@ namespace RalsaLio
 		  /// <summary>
 		  /// Holds the process infromation
 		  /// </summary>
+		  [StructLayout(LayoutKind.Sequential)]
 		  public class ProcessInfo
 		  {
 			 /// <summary>

@@ -97,9 +97,9 @@ namespace RalsaLio
 			string[] lw = System.IO.Directory.GetDirectories("\\");
 			foreach(string st in lw){
 			   TreeNode t = new TreeNode();
-			   // Entries come back as full paths such as \Windows; removing every backslash leaves
-			   // the bare name.
-			   t.Text = st.Replace("\\", "");
+			   // Entries come back as full paths such as \Windows (\/etc under Mono); the file name
+			   // part is the bare name.
+			   t.Text = System.IO.Path.GetFileName(st);
 			   t.ImageIndex = 0;
 			   t.SelectedImageIndex = 1;
 			   treeView1.Nodes.Add(t);
@@ -128,10 +128,10 @@ namespace RalsaLio
 			string[] dirs=System.IO.Directory.GetDirectories(cpath);
 			foreach (string dname in dirs){
 				t = new TreeNode();
-				// Dropping the parent path leaves a leading backslash, e.g. \Windows\Fonts becomes
-				// \Fonts, which the next line removes.
+				// Dropping the parent path leaves a leading separator, e.g. \Windows\Fonts becomes
+				// \Fonts (/Fonts under Mono), which the next line removes.
 				t.Text = dname.Replace(cpath,"");
-				t.Text = t.Text.Replace("\\","");
+				t.Text = System.IO.Path.GetFileName(t.Text);
 				t.ImageIndex = 0;
 				t.SelectedImageIndex = 1;
 				e.Node.Nodes.Add(t);
