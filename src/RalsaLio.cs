@@ -239,6 +239,8 @@ namespace RalsaLio
 
 			this.ClientSize		= new Size(240, 275);
 			this.FormBorderStyle= FormBorderStyle.FixedSingle;
+			// Off Alarm keeps the system colour rather than taking the face's black.
+			this.offAlarm.BackColor	= SystemColors.Control;
 
 			// The settings file and the built-in sound are kept in the program folder.
 			curDirPath	= Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetModules()[0].FullyQualifiedName);
@@ -1637,6 +1639,8 @@ namespace RalsaLio
 				this.WindowState 	= FormWindowState.Normal;
 				this.FormBorderStyle= FormBorderStyle.FixedSingle;
 				this.ControlBox		= true;
+				// The border takes its room from the window, so the face's size is set again.
+				this.ClientSize		= bmp.Size;
 				fullScreen = false;
 				addToolBar();
 			}

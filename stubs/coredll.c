@@ -7,14 +7,15 @@
  * It keeps what the program reads back: the volume, and the system time from the UTC clock.
  * Strings arrive as UTF-8 char* under Mono.
  */
+#include <dirent.h>
 #include <stdarg.h>
 #include <stdint.h>
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
+#include <strings.h>
 #include <sys/time.h>
 #include <time.h>
-#include <unistd.h>
 
 static uint32_t volume = 0xFFFFFFFF;
 static int speaker, screen;
@@ -35,6 +36,31 @@ static void say(const char *format, ...)
 		fclose(log);
 }
 
+/* The device's file system ignores case, so each part of the path is looked up that way. */
+static int exists(const char *path)
+{
+	char found[4096] = "", parts[4096];
+	char *part, *rest;
+
+	snprintf(parts, sizeof parts, "%s", path);
+	for (part = strtok_r(parts, "/", &rest); part; part = strtok_r(NULL, "/", &rest)) {
+		DIR *dir = opendir(*found ? found : path[0] == '/' ? "/" : ".");
+		struct dirent *entry = NULL;
+		size_t length = strlen(found);
+
+		while (dir && (entry = readdir(dir)) && strcasecmp(entry->d_name, part))
+			;
+		if (entry)
+			snprintf(found + length, sizeof found - length, "%s%s",
+				length || path[0] == '/' ? "/" : "", entry->d_name);
+		if (dir)
+			closedir(dir);
+		if (!entry)
+			return 0;
+	}
+	return 1;
+}
+
 int PlaySound(const char *name, int module, int flags)
 {
 	char path[4096];
@@ -46,7 +72,7 @@ int PlaySound(const char *name, int module, int flags)
 		if (path[i] == '\\')
 			path[i] = '/';
 	say("PlaySound %s (%s) at volume 0x%08X", path,
-		access(path, F_OK) == 0 ? "exists" : "missing", volume);
+		*path && exists(path) ? "exists" : "missing", volume);
 	return 1;
 }
 
