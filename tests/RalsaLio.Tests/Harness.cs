@@ -34,13 +34,26 @@ namespace RalsaLioTests
 			return xml.Substring(start, xml.IndexOf("</" + element + ">") - start);
 		}
 
-		public static Clock Start()
+		public static void ClearLog()
 		{
 			Environment.SetEnvironmentVariable("COREDLL_LOG", LogFile);
 			File.WriteAllText(LogFile, "");
+		}
+
+		public static Clock Start()
+		{
+			ClearLog();
 			Clock clock = new Clock();
 			clock.Show();
 			return clock;
+		}
+
+		/// <summary>Stops the clock's timers, which outlive its Dispose, and disposes it.</summary>
+		public static void Stop(Clock clock)
+		{
+			foreach (string timer in new string[] { "timerM", "animateTimer", "alarmTimer" })
+				Get<System.Windows.Forms.Timer>(clock, timer).Enabled = false;
+			clock.Dispose();
 		}
 
 		public static string Log()
@@ -61,10 +74,8 @@ namespace RalsaLioTests
 		/// <summary>Calls a control's protected OnXxx method, which raises the event.</summary>
 		public static void Raise(object control, string method, EventArgs e)
 		{
-			Type type = control.GetType();
-			while (type.GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly) == null)
-				type = type.BaseType;
-			type.GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly).Invoke(control, new object[] { e });
+			control.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance, null,
+				new Type[] { e.GetType() }, null).Invoke(control, new object[] { e });
 		}
 
 		public static void Tick(Clock clock, string timer)
@@ -113,6 +124,15 @@ namespace RalsaLioTests
 				Thread.Sleep((61 - DateTime.Now.Second) * 1000);
 		}
 
+		/// <summary>Paints the window as a paint message does, into a bitmap of its client size.</summary>
+		public static Bitmap Paint(Clock clock)
+		{
+			Bitmap screen = new Bitmap(clock.ClientSize.Width, clock.ClientSize.Height);
+			using (Graphics g = Graphics.FromImage(screen))
+				Raise(clock, "OnPaintBackground", new PaintEventArgs(g, clock.ClientRectangle));
+			return screen;
+		}
+
 		public static Bitmap Resource(string name)
 		{
 			return new Bitmap(typeof(Clock).Assembly.GetManifestResourceStream("RalsaLio." + name));
@@ -126,6 +146,18 @@ namespace RalsaLioTests
 					if (image.GetPixel(i, j).A == 255 && image.GetPixel(i, j) != bmp.GetPixel(x + i, y + j))
 						return false;
 			return true;
+		}
+	}
+
+	/// <summary>A test that starts a clock, stopped when the test ends.</summary>
+	public abstract class ClockTest : IDisposable
+	{
+		protected Clock clock;
+
+		public void Dispose()
+		{
+			if (clock != null)
+				Harness.Stop(clock);
 		}
 	}
 }

@@ -10,14 +10,14 @@ using Clock = RalsaLio.RalsaLio;
 
 namespace RalsaLioTests
 {
-	public class StartTests
+	public class StartTests : ClockTest
 	{
 		[Fact]
 		public void ClockStartsFromShippedSettingsShowingTheTime()
 		{
 			File.Copy(Path.Combine(Harness.Dir, "shipped.xml"), Path.Combine(Harness.Dir, "RalsaLio.xml"), true);
 			DateTime before = DateTime.Now;
-			Clock clock = Harness.Start();
+			clock = Harness.Start();
 			DateTime after = DateTime.Now;
 
 			NCProperties settings = Harness.Get<NCProperties>(clock, "NCProp");
@@ -32,13 +32,10 @@ namespace RalsaLioTests
 				shown += Harness.Get<string>(clock, place);
 			Assert.True(shown == before.ToString("HHmmss") || shown == after.ToString("HHmmss"), shown);
 
-			Bitmap screen = new Bitmap(clock.ClientSize.Width, clock.ClientSize.Height);
-			using (Graphics g = Graphics.FromImage(screen))
-				Harness.Raise(clock, "OnPaintBackground", new PaintEventArgs(g, clock.ClientRectangle));
+			Harness.Paint(clock);
 			Bitmap face = Harness.Get<Bitmap>(clock, "bmp");
 			Assert.True(Harness.Shows(face, 55, 65, Harness.Resource("Resources." + shown[1] + ".gif")));
 			Assert.True(Harness.Shows(face, 125, 65, Harness.Resource("Resources." + shown[2] + ".gif")));
-			clock.Dispose();
 		}
 	}
 }
