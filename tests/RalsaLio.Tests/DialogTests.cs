@@ -12,7 +12,7 @@ namespace RalsaLioTests
 	{
 		static readonly string Sounds = Path.Combine(Path.GetTempPath(), "ralsalio-sounds");
 
-		public DialogTests()
+		static DialogTests()
 		{
 			Directory.CreateDirectory(Sounds);
 			File.Copy(Path.Combine(Harness.Dir, "nyxalarm.wav"), Path.Combine(Sounds, "Bell.wav"), true);
@@ -73,8 +73,8 @@ namespace RalsaLioTests
 			OpenSettings(dialog =>
 			{
 				CheckBox turnedOn = Harness.Get<CheckBox>(dialog, "turnedOn");
-				// A click changes the check state, as the user's does.
 				enabled[0] = Harness.Get<NumericUpDown>(dialog, "numericUpDown1").Enabled;
+				// A click changes the check state, as the user's does.
 				Harness.Raise(turnedOn, "OnClick", EventArgs.Empty);
 				enabled[1] = Harness.Get<NumericUpDown>(dialog, "numericUpDown2").Enabled;
 				Harness.Raise(turnedOn, "OnClick", EventArgs.Empty);

@@ -95,7 +95,8 @@ namespace RalsaLioTests
 		}
 
 		/// <summary>
-		/// Runs act on the dialog of type T once its modal loop shows it; act closes it.
+		/// Runs act on the dialog of type T once its modal loop shows it, then closes it if act
+		/// has not.
 		/// </summary>
 		public static void WhenShown<T>(Action<T> act) where T : Form
 		{
