@@ -296,9 +296,17 @@ namespace RalsaLio
         {
             soundCombo.Items.Clear();
             soundCombo.Items.Add("Standard RalsaLio Alarm");
-            // Directory.GetFiles throws if path2wav is missing or invalid, and this happens on
-            // load and again on every folder change.
-            string[] fileList = Directory.GetFiles(NCProp.path2wav, "*.wav");
+            // A path2wav that is missing or invalid lists no files, so the built-in alarm is
+            // chosen below.
+            string[] fileList;
+            try
+            {
+                fileList = Directory.GetFiles(NCProp.path2wav, "*.wav");
+            }
+            catch (Exception)
+            {
+                fileList = new string[0];
+            }
             if (fileList != null)
             {
                 foreach (string f in fileList)

@@ -97,10 +97,12 @@ namespace RalsaLioTests
 			Assert.Equal("chime.wav", selected);
 		}
 
-		[Fact]
-		public void SoundMissingFromTheFolderFallsBackToTheBuiltInAlarm()
+		[Theory]
+		[InlineData("\\gone.wav", "")]
+		[InlineData("\\chime.wav", "\\gone")]
+		public void SoundMissingFromTheFolderFallsBackToTheBuiltInAlarm(string wav, string folder)
 		{
-			Harness.Settings("off", "07:00", 0, Sounds + "\\gone.wav", Sounds);
+			Harness.Settings("off", "07:00", 0, Sounds + wav, Sounds + folder);
 			clock = Harness.Start();
 			int index = -1;
 			OpenSettings(dialog => index = Harness.Get<ComboBox>(dialog, "soundCombo").SelectedIndex);
