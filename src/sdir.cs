@@ -125,12 +125,21 @@ namespace RalsaLio
 			
 			cpath = "\\" + cpath;
 
-			string[] dirs=System.IO.Directory.GetDirectories(cpath);
+			// A folder that may not be read shows no children.
+			string[] dirs;
+			try
+			{
+				dirs=System.IO.Directory.GetDirectories(cpath);
+			}
+			catch (UnauthorizedAccessException)
+			{
+				dirs = new string[0];
+			}
 			foreach (string dname in dirs){
 				t = new TreeNode();
 				// Dropping the parent path leaves a leading separator, e.g. \Windows\Fonts becomes
 				// \Fonts (/Fonts under Mono), which the next line removes.
-				t.Text = dname.Replace(cpath,"");
+				t.Text = dname.Substring(cpath.Length);
 				t.Text = System.IO.Path.GetFileName(t.Text);
 				t.ImageIndex = 0;
 				t.SelectedImageIndex = 1;
