@@ -19,12 +19,14 @@ namespace RalsaLio
 		private int w;
 		private int h;
 		private Random rand;
+		// One time-based generator seeds every star's own, so stars made in the same tick differ.
+		private static Random seeds = new Random();
 		public Star( int stX, int stY, int width, int height )
 		{
 			existence = false;
 			w = width;
 			h = height;
-			rand = new Random();
+			rand = new Random( seeds.Next() );
 		}//Constructor
 		public void DrawStar( ref Graphics g )
 		{
