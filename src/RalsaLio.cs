@@ -1674,30 +1674,29 @@ namespace RalsaLio
 				animateTimer.Enabled = false;
 			}
 
-			// H1 and H2 never animate in DrawDigit, so the chain always starts at DrawH1 unless
-			// startDigit is "H1". In that case it starts at DrawH2, and DrawH2 redraws the rest of
-			// the chain.
-			if (startDigit != "H1")
+			// The chain starts at the changed place, and each Draw method redraws the places after
+			// it.
+			if (startDigit == "H1")
 			{
 				DrawH1(ref vg);
 			}
-			else if (startDigit != "H2")
+			else if (startDigit == "H2")
 			{
 				DrawH2(ref vg);
 			}
-			else if (startDigit != "M1")
+			else if (startDigit == "M1")
 			{
 				DrawM1(ref vg);
 			}
-			else if (startDigit != "M2")
+			else if (startDigit == "M2")
 			{
 				DrawM2(ref vg);
 			}
-			else if (startDigit != "S1")
+			else if (startDigit == "S1")
 			{
 				DrawS1(ref vg);
 			}
-			else if (startDigit != "S2")
+			else if (startDigit == "S2")
 			{
 				DrawS2(ref vg);
 			}

@@ -43,6 +43,7 @@ namespace RalsaLioTests
 			Harness.StartOfMinute();
 			Harness.Settings("off", "07:00", 0);
 			clock = Harness.Start();
+			Harness.Paint(clock);
 			Harness.Set(clock, changed, "x");
 			Harness.Set(clock, "otS2", "x");
 			Harness.Tick(clock, "timerM");
