@@ -1481,6 +1481,7 @@ namespace RalsaLio
 					About aboutDlg = new About();
 
 					aboutDlg.ShowDialog();
+					aboutDlg.Dispose();
 					break;
 			}
 		}
@@ -1902,8 +1903,9 @@ namespace RalsaLio
 		private void OnClose(object sender, System.ComponentModel.CancelEventArgs e)
 		{
 			// Closing reschedules, so a pending alarm can restart the application even after it
-			// exits.
+			// exits. A ringing alarm's volume is put back and its handle closed.
 			RunAppAtAlarm();
+			SoundOff();
 		}
 
 	#endregion
