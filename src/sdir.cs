@@ -35,6 +35,15 @@ namespace RalsaLio
 		/// </summary>
 		protected override void Dispose( bool disposing )
 		{
+			if(disposing)
+			{
+				folderIcons.Dispose();
+				// The icons are made in OnLoad, so they are missing if the dialog was never shown.
+				if(closed_folder != null)
+					closed_folder.Dispose();
+				if(open_folder != null)
+					open_folder.Dispose();
+			}
 			base.Dispose( disposing );
 		}
 		#region Windows Form Designer generated code
