@@ -71,7 +71,7 @@ namespace RalsaLio
 
 		private Bitmap backgr		= null;
 
-		private Timer timerM;
+		private Timer secondTimer;
 
 		private Bitmap d9			= null;
 		private Bitmap d9_1			= null;
@@ -272,16 +272,16 @@ namespace RalsaLio
 		private void InitializeComponent()
 		{
 			System.Resources.ResourceManager resources = new System.Resources.ResourceManager(typeof(RalsaLio));
-			this.timerM = new System.Windows.Forms.Timer();
+			this.secondTimer = new System.Windows.Forms.Timer();
 			this.iconList = new System.Windows.Forms.ImageList();
 			this.animateTimer = new System.Windows.Forms.Timer();
 			this.alarmTimer = new System.Windows.Forms.Timer();
 			offAlarm = new System.Windows.Forms.Button();
 			// 
-			// timerM
+			// secondTimer
 			// 
-			this.timerM.Interval = 1000;
-			this.timerM.Tick += new System.EventHandler(this.OnMinuteTick);
+			this.secondTimer.Interval = 1000;
+			this.secondTimer.Tick += new System.EventHandler(this.OnSecondTick);
 			// 
 			// iconList
 			// 
@@ -576,7 +576,7 @@ namespace RalsaLio
 			// first tick does not start an animation.
 			getTime();
 			eqTime();
-			timerM.Enabled = true;
+			secondTimer.Enabled = true;
 			animateStep = 0;
 
 			if (NCProp.fullscreen)
@@ -691,7 +691,7 @@ namespace RalsaLio
 		}
 
 		/// <summary>
-		/// The shown time is copied into the old-value fields. OnMinuteTick compares these copies
+		/// The shown time is copied into the old-value fields. OnSecondTick compares these copies
 		/// on the next tick to find which digit changed.
 		/// </summary>
 		private void eqTime()
@@ -1329,10 +1329,10 @@ namespace RalsaLio
 		}
 
 		/// <summary>
-		/// This runs every second, even though the name says minute. It finds the leftmost digit
-		/// that changed and starts the roll animation from that place.
+		/// This runs every second. It finds the leftmost digit that changed and starts the roll
+		/// animation from that place.
 		/// </summary>
-		private void OnMinuteTick(object sender, System.EventArgs e)
+		private void OnSecondTick(object sender, System.EventArgs e)
 		{
 			getTime();
 			

@@ -21,7 +21,7 @@ namespace RalsaLioTests
 			string second = Harness.Get<string>(clock, "tS2");
 			while (DateTime.Now.ToString("ss")[1].ToString() == second)
 				Thread.Sleep(20);
-			Harness.Tick(clock, "timerM");
+			Harness.Tick(clock, "secondTimer");
 
 			Assert.NotEqual(second, Harness.Get<string>(clock, "tS2"));
 			Assert.True(Harness.Get<System.Windows.Forms.Timer>(clock, "animateTimer").Enabled);
@@ -46,7 +46,7 @@ namespace RalsaLioTests
 			Harness.Paint(clock);
 			Harness.Set(clock, changed, "x");
 			Harness.Set(clock, "otS2", "x");
-			Harness.Tick(clock, "timerM");
+			Harness.Tick(clock, "secondTimer");
 			Harness.Tick(clock, "animateTimer");
 
 			Assert.Equal(start, Harness.Get<string>(clock, "startDigit"));
@@ -114,7 +114,7 @@ namespace RalsaLioTests
 			Harness.Tick(clock, "alarmTimer");
 			Assert.Matches("PlaySound \\S*nyxalarm.wav \\(\\w+\\) at volume 0x88888888", Harness.Log());
 			offAlarm.PerformClick();
-			Harness.Tick(clock, "timerM");
+			Harness.Tick(clock, "secondTimer");
 
 			Assert.False(offAlarm.Visible);
 			Assert.False(Harness.Get<System.Windows.Forms.Timer>(clock, "alarmTimer").Enabled);

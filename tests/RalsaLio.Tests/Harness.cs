@@ -51,7 +51,7 @@ namespace RalsaLioTests
 		/// <summary>Stops the clock's timers, which outlive its Dispose, and disposes it.</summary>
 		public static void Stop(Clock clock)
 		{
-			foreach (string timer in new string[] { "timerM", "animateTimer", "alarmTimer" })
+			foreach (string timer in new string[] { "secondTimer", "animateTimer", "alarmTimer" })
 				Get<System.Windows.Forms.Timer>(clock, timer).Enabled = false;
 			clock.Dispose();
 		}
