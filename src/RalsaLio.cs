@@ -87,11 +87,11 @@ namespace RalsaLio
 		private Font DrawFont;
 
 		private RectangleF Rect;
-		private RectangleF VRect;
-		private RectangleF VRect2; 
-		private RectangleF VRect3; 
-		private RectangleF VRect4; 
-		private RectangleF VRect5; 
+		private RectangleF dateRect;
+		private RectangleF dayRect; 
+		private RectangleF alarmTextRect; 
+		private RectangleF alarmTimeRect; 
+		private RectangleF alarmModeRect; 
 		private Rectangle VRect1;
 
 		private Rectangle dotRec1;
@@ -251,12 +251,12 @@ namespace RalsaLio
 
 			// Date and weekday sit between the toolbar and the hour digits, the alarm icon and its
 			// texts on one line under the seconds.
-			VRect		= new RectangleF(5, 38, 120, 22);
-			VRect2		= new RectangleF(130, 38, 105, 22);
+			dateRect	= new RectangleF(5, 38, 120, 22);
+			dayRect		= new RectangleF(130, 38, 105, 22);
 			dstRectIcon	= new Rectangle(6, 252, 16, 16);
-			VRect3		= new RectangleF(26, 250, 80, 22);
-			VRect4		= new RectangleF(106, 250, 50, 22);
-			VRect5		= new RectangleF(156, 250, 84, 22);
+			alarmTextRect	= new RectangleF(26, 250, 80, 22);
+			alarmTimeRect	= new RectangleF(106, 250, 50, 22);
+			alarmModeRect	= new RectangleF(156, 250, 84, 22);
 			invRect		= new Rectangle(0, 248, 240, 26);
 
 			bmp				= new Bitmap(this.ClientSize.Width, this.ClientSize.Height);
@@ -1398,8 +1398,8 @@ namespace RalsaLio
 			// on top of the face.
 			if (NCProp.showDate)
 			{
-				g.DrawString(curDate, DrawFont, yBrush, VRect);
-				g.DrawString(curDay, DrawFont, yBrush, VRect2);
+				g.DrawString(curDate, DrawFont, yBrush, dateRect);
+				g.DrawString(curDay, DrawFont, yBrush, dayRect);
 			}
 
 			if (NCProp.showAlarm)
@@ -1413,7 +1413,7 @@ namespace RalsaLio
 						0, 0, 16, 16,
 						GraphicsUnit.Pixel, ia);
 					
-					g.DrawString("Alarm On", DrawFont, yBrush, VRect3);
+					g.DrawString("Alarm On", DrawFont, yBrush, alarmTextRect);
 
 					string aT = NCProp.alarmTime.Hour.ToString();
 
@@ -1425,12 +1425,12 @@ namespace RalsaLio
 					if (am.Length < 2)
 						am = "0" + am;
 
-					g.DrawString(aT + ":" + am, DrawFont, yBrush, VRect4);
+					g.DrawString(aT + ":" + am, DrawFont, yBrush, alarmTimeRect);
 
 					if (NCProp.alarmMode == 0)
-						g.DrawString("Once", DrawFont, yBrush, VRect5);
+						g.DrawString("Once", DrawFont, yBrush, alarmModeRect);
 					else
-						g.DrawString("Every day", DrawFont, yBrush, VRect5);
+						g.DrawString("Every day", DrawFont, yBrush, alarmModeRect);
 				}
 				else
 				{
@@ -1441,7 +1441,7 @@ namespace RalsaLio
 						0, 0, 16, 16,
 						GraphicsUnit.Pixel, ia);
 
-					g.DrawString("Alarm Off",DrawFont, yBrush, VRect3);
+					g.DrawString("Alarm Off",DrawFont, yBrush, alarmTextRect);
 				}
 			}
 		}
@@ -1808,7 +1808,7 @@ namespace RalsaLio
 				// Seconds are cut from both values, so an alarm set for the current minute counts
 				// as passed and moves to tomorrow. This stops a wake-up from being set for a
 				// moment that is already over.
-				DateTime cureTime	= new DateTime(DateTime.Now.Year, 
+				DateTime curTime	= new DateTime(DateTime.Now.Year, 
 					DateTime.Now.Month, 
 					DateTime.Now.Day, 
 					DateTime.Now.Hour, 
@@ -1822,7 +1822,7 @@ namespace RalsaLio
 
 				// For example, at 07:30 an alarm of 07:30 or 06:00 is scheduled for the next day,
 				// while 07:31 stays on today.
-				if (alarmTime <= cureTime)
+				if (alarmTime <= curTime)
 					alarmTime = alarmTime.AddDays(1); 
 
 				// The time filled in here is local time from DateTime.Now, not the UTC value that
