@@ -114,10 +114,10 @@ namespace RalsaLio
 			   treeView1.Nodes.Add(t);
 			}//foreach
 			treeView1.AfterSelect += 
-				new TreeViewEventHandler(this.checkForCheckedChildrenHandler);
+				new TreeViewEventHandler(this.treeView1_AfterSelect);
 		}//onload
 		
-			private void checkForCheckedChildrenHandler(object sender, 
+			private void treeView1_AfterSelect(object sender, 
 				System.Windows.Forms.TreeViewEventArgs e)
 		{
 			//Build path for current path
