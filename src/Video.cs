@@ -26,12 +26,12 @@ namespace RalsaLio
 		public static void PowerOn()
 		{
 			byte[] vpm = new byte[12];
-			BitConverter.GetBytes(12).CopyTo(vpm, 0);
+			BitConverter.GetBytes(vpm.Length).CopyTo(vpm, 0);
 			BitConverter.GetBytes(1).CopyTo(vpm, 4);
 			BitConverter.GetBytes((uint) VideoPowerState.VideoPowerOn).CopyTo(vpm, 8);
 
 			IntPtr hdc = GetDC(IntPtr.Zero);
-			ExtEscape(hdc, SETPOWERMANAGEMENT, 12, vpm, 0, IntPtr.Zero);
+			ExtEscape(hdc, SETPOWERMANAGEMENT, vpm.Length, vpm, 0, IntPtr.Zero);
 			ReleaseDC(IntPtr.Zero, hdc);
 		}
 	}//Video

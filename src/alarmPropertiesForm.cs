@@ -389,7 +389,7 @@ namespace RalsaLio
         {
             // The first combo entry is a display name rather than a file name, so it maps to
             // nyxalarm.wav in the program folder.
-            if (NCProp.wavFile == "Standard RalsaLio Alarm" || soundCombo.SelectedItem.ToString().ToLower() == "Standard RalsaLio Alarm".ToString().ToLower())
+            if (NCProp.wavFile == "Standard RalsaLio Alarm" || soundCombo.SelectedItem.ToString().ToLower() == "Standard RalsaLio Alarm".ToLower())
             {
                 NCProp.wavFile = appPath+"\\nyxalarm.wav";
             }
@@ -412,7 +412,7 @@ namespace RalsaLio
             IntPtr device;
             // Device 0 is opened only to read, set and later restore the output volume around the
             // test sound.
-            RalsaLio.waveOutOpen(out device, 0, mybytes, (IntPtr)0, 0, 0);
+            RalsaLio.waveOutOpen(out device, 0, mybytes, IntPtr.Zero, 0, 0);
             RalsaLio.waveOutGetVolume(device, ref oldVolume);
             UInt32 NewVolume;
             // Each hex digit of the volume word gets the 0-15 level; waveOutSetVolume reads the
