@@ -146,10 +146,8 @@ namespace RalsaLio
 			}
 			foreach (string dname in dirs){
 				t = new TreeNode();
-				// Dropping the parent path leaves a leading separator, e.g. \Windows\Fonts becomes
-				// \Fonts (/Fonts under Mono), which the next line removes.
-				t.Text = dname.Substring(cpath.Length);
-				t.Text = System.IO.Path.GetFileName(t.Text);
+				// As in OnLoad, the file name part of the full path is the bare name.
+				t.Text = System.IO.Path.GetFileName(dname);
 				t.ImageIndex = 0;
 				t.SelectedImageIndex = 1;
 				e.Node.Nodes.Add(t);
